@@ -358,7 +358,44 @@ namespace uEye
             return ((Defines.Status)retVal);
         }
 
+        unsafe public Defines.Status SetSize(UInt32 u32Width, UInt32 u32Height)
+        {
+            UInt32[] aData = new UInt32[2] { u32Width, u32Height };
 
+            fixed (UInt32* pData = aData)
+            {
+                UInt32 command = (UInt32)ApiWrapper.Types.Command.DR_SET_OVERLAY_SIZE;
+                UInt32 dataLength = sizeof(UInt32) * 2;
+
+                return ((Defines.Status)ApiWrapper.Func(m_CameraHandle, command, pData, dataLength));
+            }
+        }
+
+        unsafe public Defines.Status SetPosition(UInt32 u32X, UInt32 u32Y)
+        {
+            UInt32[] aData = new UInt32[2] { u32X, u32Y };
+
+            fixed (UInt32* pData = aData)
+            {
+                UInt32 command = (UInt32)ApiWrapper.Types.Command.DR_SET_OVERLAY_POSITION;
+                UInt32 dataLength = sizeof(UInt32) * 2;
+
+                return ((Defines.Status)ApiWrapper.Func(m_CameraHandle, command, pData, dataLength));
+            }
+        }
+
+        unsafe public Defines.Status SetKeyColor(Int32 s32Red, Int32 s32Green, Int32 s32Blue)
+        {
+            Int32[] aData = new Int32[3] { s32Red, s32Green, s32Blue };
+
+            fixed (Int32* pData = aData)
+            {
+                UInt32 command = (UInt32)ApiWrapper.Types.Command.DR_SET_OVERLAY_KEY_COLOR;
+                UInt32 dataLength = sizeof(Int32) * 3;
+
+                return ((Defines.Status)ApiWrapper.Func(m_CameraHandle, command, pData, dataLength));
+            }
+        }
 
         public Defines.Status SetSize(Size<UInt32> size)
         {

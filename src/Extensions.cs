@@ -4,6 +4,7 @@ namespace uEye
     using uEye.Defines;
     using System.Drawing.Imaging;
     using System.Drawing;
+    using System.Runtime.InteropServices;
 
     /// <summary>
     /// The extensions.
@@ -211,13 +212,22 @@ namespace uEye
             {
                 // Create copy of bitmap
                 BitmapData bmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadOnly, bitmap.PixelFormat);
-                BitmapFormat = new Bitmap(bitmap.Width, bitmap.Height, bmpData.Stride, bitmap.PixelFormat, bmpData.Scan0);
+                BitmapFormat = new Bitmap(bitmap.Width, bitmap.Height, bitmap.PixelFormat);
+                BitmapData copyData = BitmapFormat.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+                // The rows are copied while the source is locked, so the copy owns its pixels.
+                byte[] row = new byte[Math.Min(bmpData.Stride, copyData.Stride)];
+                for (Int32 y = 0; y < bitmap.Height; ++y)
+                {
+                    Marshal.Copy(bmpData.Scan0 + y * bmpData.Stride, row, 0, row.Length);
+                    Marshal.Copy(row, 0, copyData.Scan0 + y * copyData.Stride, row.Length);
+                }
+                BitmapFormat.UnlockBits(copyData);
 
                 // Take over the palette of the source bitmap
                 if (BitmapFormat.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
                 {
-                    // An 8-bit indexed bitmap built from a pointer has no grey palette of its own,
-                    // so the one set by ToBitmap is copied across.
+                    // A new 8-bit indexed bitmap has no grey palette of its own, so the one set by
+                    // ToBitmap is copied across.
                     BitmapFormat.Palette = bitmap.Palette;
                 }
 
