@@ -8,7 +8,8 @@ namespace Example
 
     /// <summary>
     /// Opens the camera, writes a test pattern into its image memory, copies that memory to a
-    /// bitmap and saves it as a PNG at the path given on the command line.
+    /// bitmap and saves it as a PNG at the path given on the command line, then draws on the
+    /// overlay, shows it and prints what it reads back.
     /// </summary>
     public static class Program
     {
@@ -51,6 +52,27 @@ namespace Example
 
             bitmap.Save(args[0], System.Drawing.Imaging.ImageFormat.Png);
             Console.WriteLine("Saved " + args[0]);
+
+            // Draws a frame on the overlay and shows it over the live image.
+            DirectRendererOverlay overlay = new DirectRendererOverlay(camera);
+            Console.WriteLine("Overlay.SetSize: " + overlay.SetSize(640, 480));
+            Console.WriteLine("Overlay.SetKeyColor: " + overlay.SetKeyColor(Color.Magenta));
+            Console.WriteLine("Overlay.Clear: " + overlay.Clear());
+            status = overlay.GetGraphics(out Graphics graphics);
+            Console.WriteLine("Overlay.GetGraphics: " + status);
+            if (status == Status.SUCCESS)
+            {
+                graphics.DrawRectangle(Pens.Yellow, 20, 20, 600, 440);
+                Console.WriteLine("Overlay.SetGraphics: " + overlay.SetGraphics(ref graphics));
+            }
+            Console.WriteLine("Overlay.Show: " + overlay.Show());
+
+            status = overlay.GetSize(out UInt32 u32Width, out UInt32 u32Height);
+            Console.WriteLine("Overlay.GetSize: " + status + ", " + u32Width + " x " + u32Height);
+            status = overlay.GetKeyColor(out Color keyColor);
+            Console.WriteLine("Overlay.GetKeyColor: " + status + ", " + keyColor);
+            status = overlay.GetMaxSize(out UInt32 u32MaxWidth, out UInt32 u32MaxHeight);
+            Console.WriteLine("Overlay.GetMaxSize: " + status + ", " + u32MaxWidth + " x " + u32MaxHeight);
             return 0;
         }
     }
