@@ -382,7 +382,7 @@ int is_DirectRenderer(int32_t hCam, uint32_t command, void *pParam, uint32_t siz
         return SUCCESS;
     case DR_CLEAR_OVERLAY:
         return draw(cam, NULL);
-    default:
+    default: /* DR_LOAD_OVERLAY_FROM_FILE, the only command left */
         return draw(cam, pParam);
     }
 }
