@@ -106,7 +106,7 @@ namespace uEye
         #region ##### Control #####
         /// <summary>
         /// Hands the drawing surface obtained through GetDC back to the native side. SetGraphics
-        /// calls this before disposing the Graphics it wrapped.
+        /// calls this after disposing the Graphics it wrapped.
         /// </summary>
         unsafe public Defines.Status ReleaseDC()
         {
@@ -436,16 +436,16 @@ namespace uEye
         }
 
         /// <summary>
-        /// Releases the DC before disposing the Graphics built on it. The status of ReleaseDC is
-        /// not checked, and SUCCESS is always returned.
+        /// Disposes the Graphics before releasing the DC it was built on. The status of ReleaseDC
+        /// is not checked, and SUCCESS is always returned.
         /// </summary>
         public Defines.Status SetGraphics(ref Graphics graphics)
         {
             Defines.Status retVal = Defines.Status.SUCCESS;
 
-            ReleaseDC();
-
             graphics.Dispose();
+
+            ReleaseDC();
 
             return retVal;
         }
