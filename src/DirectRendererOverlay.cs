@@ -123,15 +123,14 @@ namespace uEye
         }
 
         /// <summary>
-        /// Passes the file name as a null-terminated single-byte string. Characters outside ASCII
-        /// are replaced by the encoder, so such paths reach the native side altered.
+        /// Passes the file name as a null-terminated UTF-8 string.
         /// </summary>
         unsafe public Defines.Status LoadImage(String strFilename)
         {
             Int32 retVal;
             // Appending the terminator keeps the array at least one byte long even for an empty
             // name, so taking the address of element 0 below never fails.
-            byte[] utf8Filename = new ASCIIEncoding().GetBytes(strFilename + "\0");
+            byte[] utf8Filename = new UTF8Encoding().GetBytes(strFilename + "\0");
 
             // The array is pinned only for the duration of the native call, so the pointer must
             // not be kept after this block.

@@ -5,6 +5,7 @@
  * overlay of a simulated display, whose surface is a GDI+ bitmap made through libgdiplus.
  * stub.targets builds it with gcc next to the test and example binaries.
  */
+#include <iconv.h>
 #include <malloc.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -265,7 +266,9 @@ static int draw(struct camera *cam, const char *fileName)
 {
     void *graphics, *image = NULL;
     uint16_t wideName[4096];
-    size_t i;
+    char *in = (char *)fileName, *out = (char *)wideName;
+    size_t inLeft, outLeft = sizeof(wideName) - sizeof(uint16_t);
+    iconv_t utf8ToWide;
     int status;
 
     if (surface(cam) == NULL)
@@ -274,12 +277,13 @@ static int draw(struct camera *cam, const char *fileName)
     }
     if (fileName != NULL)
     {
-        for (i = 0; fileName[i] != 0 && i < 4095; ++i)
-        {
-            wideName[i] = (unsigned char)fileName[i];
-        }
-        wideName[i] = 0;
-        if (fileName[i] != 0 || GdipLoadImageFromFile(wideName, &image) != 0)
+        /* The name comes as UTF-8; libgdiplus takes it as UTF-16. */
+        inLeft = strlen(fileName);
+        utf8ToWide = iconv_open("UTF-16LE", "UTF-8");
+        status = (iconv(utf8ToWide, &in, &inLeft, &out, &outLeft) == (size_t)-1);
+        iconv_close(utf8ToWide);
+        *(uint16_t *)out = 0;
+        if (status != 0 || GdipLoadImageFromFile(wideName, &image) != 0)
         {
             return NO_SUCCESS;
         }
