@@ -47,7 +47,7 @@ namespace uEye
         {
             // Defaults keep every local assigned before the lock, since each early return leaves
             // some of them unset.
-            IntPtr ipSource = new IntPtr(0);
+            IntPtr ipSource = IntPtr.Zero;
             uEye.Defines.ColorMode colorMode = new uEye.Defines.ColorMode();
             Int32 s32Width = 0, s32Height = 0, s32Bits = 0;
             Int32 pitch = 0;
