@@ -418,17 +418,13 @@ namespace uEye
         /// </summary>
         public Defines.Status GetGraphics(out Graphics graphics)
         {
-            Defines.Status retVal = Defines.Status.SUCCESS;
-
-            retVal = GetDC(out Int32 hDC);
+            Defines.Status retVal = GetDC(out Int32 hDC);
 
             graphics = null;
 
             if (retVal == Defines.Status.SUCCESS)
             {
-                IntPtr ipDC = new IntPtr(hDC);
-
-                graphics = Graphics.FromHdc(ipDC);
+                graphics = Graphics.FromHdc(new IntPtr(hDC));
             }
 
             return retVal;
@@ -440,13 +436,11 @@ namespace uEye
         /// </summary>
         public Defines.Status SetGraphics(ref Graphics graphics)
         {
-            Defines.Status retVal = Defines.Status.SUCCESS;
-
             graphics.Dispose();
 
             ReleaseDC();
 
-            return retVal;
+            return Defines.Status.SUCCESS;
         }
         #endregion ##### Control #####
         #endregion ### Methods ###
