@@ -240,7 +240,7 @@ namespace uEye
         /// </summary>
         public Defines.Status GetSize(out Size<UInt32> size)
         {
-            size = new Size<uint>();
+            size = new Size<UInt32>();
 
             Defines.Status retVal = GetSize(out UInt32 width, out UInt32 height);
             if (retVal == Defines.Status.SUCCESS)
@@ -288,7 +288,7 @@ namespace uEye
         /// </summary>
         public Defines.Status GetKeyColor(out Color color)
         {
-            color = new System.Drawing.Color();
+            color = new Color();
 
             Defines.Status retVal = GetKeyColor(out Int32 nRed, out Int32 nGreen, out Int32 nBlue);
             if (retVal == Defines.Status.SUCCESS)

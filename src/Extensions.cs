@@ -48,7 +48,7 @@ namespace uEye
             // Defaults keep every local assigned before the lock, since each early return leaves
             // some of them unset.
             IntPtr ipSource = IntPtr.Zero;
-            uEye.Defines.ColorMode colorMode = new uEye.Defines.ColorMode();
+            Defines.ColorMode colorMode = new Defines.ColorMode();
             Int32 s32Width = 0, s32Height = 0, s32Bits = 0;
             Int32 pitch = 0;
             Defines.Status retVal = Defines.Status.SUCCESS;
